@@ -752,9 +752,9 @@ namespace VaultClientUILib
 								break;
 						}
 
-						if (HScroll != null)
+						if (HScroll != null && m.Msg == WM_HSCROLL)
 							HScroll(this, new System.Windows.Forms.ScrollEventArgs(se, pos));	
-						if (VScroll != null)
+						if (VScroll != null && m.Msg == WM_VSCROLL)
 							VScroll(this, new System.Windows.Forms.ScrollEventArgs(se, pos));	
 					}
 					// The base handler still runs, so the control scrolls normally after the
