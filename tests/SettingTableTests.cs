@@ -44,5 +44,16 @@ namespace VaultClientUILib.Tests
 			Assert.True(table.GetBool("A", "y"));
 			Assert.Throws<ArgumentNullException>(() => table.GetInt("A", "y"));
 		}
+
+		[Fact]
+		public void EnsureOnDesktopMovesOnlyAWindowWhoseTopCornersAreBothOff()
+		{
+			Rectangle screen = SystemInformation.VirtualScreen;
+			Size size = new Size(100, 80);
+			Assert.Equal(new Point(10, 10), SettingTable.EnsureOnDesktop(new Point(10, 10), size));
+			Assert.Equal(new Point(-50, 10), SettingTable.EnsureOnDesktop(new Point(-50, 10), size));
+			Assert.Equal(new Point(0, 0), SettingTable.EnsureOnDesktop(new Point(-500, -500), size));
+			Assert.Equal(new Point(screen.Width - 100, screen.Height - 80), SettingTable.EnsureOnDesktop(new Point(screen.Width + 5, screen.Height + 5), size));
+		}
 	}
 }

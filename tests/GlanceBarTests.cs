@@ -1,0 +1,98 @@
+using System;
+using System.Drawing;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+namespace VaultClientUILib.Tests
+{
+	public class GlanceBarTests
+	{
+		/// <summary>
+		/// What the bar's picture box paints, read back as a bitmap.
+		/// </summary>
+		static Bitmap Paint(GlanceBar bar)
+		{
+			PictureBox box = bar.Controls.OfType<PictureBox>().Single();
+			Bitmap bitmap = new Bitmap(box.Width, box.Height);
+			using (Graphics g = Graphics.FromImage(bitmap))
+			{
+				Ui.Raise(box, "OnPaint", new PaintEventArgs(g, box.ClientRectangle));
+			}
+			return bitmap;
+		}
+
+		static int Argb(Bitmap bitmap, int x, int y)
+		{
+			return bitmap.GetPixel(x, y).ToArgb();
+		}
+
+		[Fact]
+		public void KnownRunsAreGreyAndTheSelectionIsOutlinedInBlue()
+		{
+			GlanceBar bar = new GlanceBar();
+			using (Ui.Show(bar))
+			{
+				// The picture box is 16 by 150, so 148 rows lie inside its border.
+				bar.ItemCount = 200;
+				bar.SetItemRangeState(10, 29, true);
+				bar.SetItemRangeState(190, 200, true);
+				bar.SetSelectionExtents(50, 100);
+				Bitmap bitmap = Paint(bar);
+
+				int grey = Color.LightGray.ToArgb(), white = Color.White.ToArgb(), blue = Color.Blue.ToArgb();
+				Assert.Equal(new int[] {white, grey, grey, white, white}, new int[] {6, 7, 21, 22, 145}.Select(y => Argb(bitmap, 5, y)));
+				Assert.Equal(new int[] {blue, blue, blue, white, blue}, new int[] {37, 73}.Select(y => Argb(bitmap, 5, y))
+					.Concat(new int[] {0, 5, 13}.Select(x => Argb(bitmap, x, 50))));
+			}
+		}
+
+		[Fact]
+		public void TheManagerFetchesTheVisibleWindowOnAPoolThreadAndForceFetchAllTheRest()
+		{
+			SmartListView list = new SmartListView();
+			list.Columns.Add("Row", 100, HorizontalAlignment.Left);
+			list.Size = new Size(200, 300);
+			GlanceBar bar = new GlanceBar();
+			bar.Left = 210;
+			using (Ui.Show(list, bar))
+			{
+				bool onPool = true;
+				string asked = "";
+				GlanceBarManager manager = new GlanceBarManager(list, bar,
+					delegate(int start, int end)
+					{
+						onPool &= Thread.CurrentThread.IsThreadPoolThread;
+						asked += start + "-" + end + " ";
+						return Enumerable.Range(start, end - start + 1).Cast<object>().ToArray();
+					},
+					delegate(object[] rows)
+					{
+						return rows.Select(row => new ListViewItem("Row " + row)).ToArray();
+					});
+				manager.FetchChunkSize = 50;
+
+				manager.ItemCount = 1000;
+				Assert.True(Ui.PumpUntil(() => list.Items[0].Text == "Row 0"));
+				Assert.Equal("0-49 ", asked);
+				Assert.Equal("Row 49", list.Items[49].Text);
+				Assert.Equal("", list.Items[50].Text);
+				Assert.True(onPool);
+				Assert.Equal(Color.LightGray.ToArgb(), Argb(Paint(bar), 5, 4));
+
+				list.EnsureVisible(600);
+				Ui.Raise(list, "OnKeyUp", new KeyEventArgs(Keys.Next));
+				int top = list.TopItem.Index;
+				Assert.InRange(top, 500, 600);
+				Assert.True(Ui.PumpUntil(() => list.Items[top].Text == "Row " + top));
+
+				manager.ForceFetchAll();
+				Assert.True(Ui.PumpUntil(() => list.Items[999].Text == "Row 999"));
+				Assert.Equal("Row 50", list.Items[50].Text);
+				manager.ClearItems();
+				Assert.Empty(list.Items);
+			}
+		}
+	}
+}
