@@ -33,12 +33,20 @@ namespace VaultClientUILib
 		{
 			try
 			{
-				// DriveType numbers its members as the Win32 call does.
-				return (DriveTypes)new DriveInfo(root).DriveType;
+				// Under Mono the drives are the mount points.
+				foreach (DriveInfo drive in DriveInfo.GetDrives())
+				{
+					if (string.Equals(drive.Name, root, StringComparison.OrdinalIgnoreCase))
+					{
+						// DriveType numbers its members as the Win32 call does.
+						return (DriveTypes)drive.DriveType;
+					}
+				}
+				return DriveTypes.DRIVE_NO_ROOT_DIR;
 			}
 			catch
 			{
-				return Directory.Exists(root) ? DriveTypes.DRIVE_UNKNOWN : DriveTypes.DRIVE_NO_ROOT_DIR;
+				return DriveTypes.DRIVE_UNKNOWN;
 			}
 		}
 	}

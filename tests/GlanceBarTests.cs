@@ -58,17 +58,19 @@ namespace VaultClientUILib.Tests
 			bar.Left = 210;
 			using (Ui.Show(list, bar))
 			{
-				bool onPool = true;
+				int gui = Thread.CurrentThread.ManagedThreadId;
+				bool fetchedOnPool = true, madeOnGui = true;
 				string asked = "";
 				GlanceBarManager manager = new GlanceBarManager(list, bar,
 					delegate(int start, int end)
 					{
-						onPool &= Thread.CurrentThread.IsThreadPoolThread;
+						fetchedOnPool &= Thread.CurrentThread.IsThreadPoolThread && Thread.CurrentThread.ManagedThreadId != gui;
 						asked += start + "-" + end + " ";
 						return Enumerable.Range(start, end - start + 1).Cast<object>().ToArray();
 					},
 					delegate(object[] rows)
 					{
+						madeOnGui &= Thread.CurrentThread.ManagedThreadId == gui;
 						return rows.Select(row => new ListViewItem("Row " + row)).ToArray();
 					});
 				manager.FetchChunkSize = 50;
@@ -78,7 +80,8 @@ namespace VaultClientUILib.Tests
 				Assert.Equal("0-49 ", asked);
 				Assert.Equal("Row 49", list.Items[49].Text);
 				Assert.Equal("", list.Items[50].Text);
-				Assert.True(onPool);
+				Assert.True(fetchedOnPool);
+				Assert.True(madeOnGui);
 				Assert.Equal(Color.LightGray.ToArgb(), Argb(Paint(bar), 5, 4));
 
 				list.EnsureVisible(600);
