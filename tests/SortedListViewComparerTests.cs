@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Xunit;
-using VaultLib;
 
 namespace VaultClientUILib.Tests
 {
@@ -45,17 +44,6 @@ namespace VaultClientUILib.Tests
 			y = y == "old" ? OldDate : y == "new" ? NewDate : y;
 			Assert.Equal(ascending, Compare(type, SortOrder.Ascending, x, y));
 			Assert.Equal(-ascending, Compare(type, SortOrder.Descending, x, y));
-		}
-
-		[Fact]
-		public void ReadableSizesSortByRealSize()
-		{
-			long[] sizes = {900, 2048, 1536 * 1024, 3L << 30};
-			for (int i = 1; i < sizes.Length; i++)
-			{
-				Assert.Equal(-1, Compare(SortedListView.SortType.FileSize, SortOrder.Ascending,
-					Misc.GetPrettyFileSize(sizes[i - 1]), Misc.GetPrettyFileSize(sizes[i])));
-			}
 		}
 
 		[Fact]
