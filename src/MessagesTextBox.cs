@@ -47,7 +47,9 @@ namespace VaultClientUILib
 		public void Write(ProgressMessage msg)
 		{
 			// Reset the style before the timestamp so it never takes the colour left by the
-			// previous message's level.
+			// previous message's level. The caret goes to the end first, so a selection the user
+			// left on earlier text keeps its style.
+			this.Select(this.TextLength, 0);
 			this.SelectionFont = _defaultFont;
 			this.SelectionColor = _defaultColor;
 
@@ -78,6 +80,7 @@ namespace VaultClientUILib
 		{
 			// Batched messages are all drawn in the default style, with no colouring by level.
 			// They go in as one append, and an empty list appends nothing.
+			this.Select(this.TextLength, 0);
 			this.SelectionFont = _defaultFont;
 			this.SelectionColor = _defaultColor;
 

@@ -43,6 +43,14 @@ namespace VaultClientUILib.Tests
 			Assert.Equal(Color.DarkOrange.ToArgb(), ColourOf("careful").ToArgb());
 			Assert.Equal(Color.Black.ToArgb(), ColourOf("all well").ToArgb());
 			Assert.Equal(Color.Black.ToArgb(), ColourOf("[" + info.When).ToArgb());
+
+			// A selection the user left on earlier text keeps its colour, and the new message takes its own.
+			ColourOf("broken");
+			_box.Write(new ProgressMessage(ProgressMessage.MessageLevel.warning, "later"));
+			Assert.Equal(Color.Red.ToArgb(), ColourOf("broken").ToArgb());
+			_box.Select(_box.Text.IndexOf("] later"), 1);
+			Assert.Equal(Color.Black.ToArgb(), _box.SelectionColor.ToArgb());
+			Assert.Equal(Color.DarkOrange.ToArgb(), ColourOf("later").ToArgb());
 		}
 
 		[Fact]
@@ -54,6 +62,7 @@ namespace VaultClientUILib.Tests
 			int appends = 0;
 			_box.TextChanged += delegate { appends++; };
 
+			ColourOf("broken");
 			_box.Write(new ArrayList(new ProgressMessage[] {one, two}));
 			_box.Write(new ArrayList());
 			Assert.Equal(1, appends);
@@ -61,6 +70,7 @@ namespace VaultClientUILib.Tests
 			Assert.Contains("[" + two.When + "] two", _box.Text);
 			Assert.Equal(Color.Black.ToArgb(), ColourOf("one").ToArgb());
 			Assert.Equal(Color.Black.ToArgb(), ColourOf("two").ToArgb());
+			Assert.Equal(Color.Red.ToArgb(), ColourOf("broken").ToArgb());
 		}
 
 		[Fact]
