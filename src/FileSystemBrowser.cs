@@ -970,14 +970,16 @@ namespace VaultClientUILib {
                 if(newLoc.X > System.Windows.Forms.SystemInformation.VirtualScreen.Width && 
 				    System.Windows.Forms.SystemInformation.VirtualScreen.Width > size.Width){
                     newLoc.X = System.Windows.Forms.SystemInformation.VirtualScreen.Width - size.Width;
-			    }else{
+			    }else if(newLoc.X < System.Windows.Forms.SystemInformation.VirtualScreen.Left ||
+				    newLoc.X >= System.Windows.Forms.SystemInformation.VirtualScreen.Right){
 				    newLoc.X = 0;
 			    }
 
 			    if(newLoc.Y > System.Windows.Forms.SystemInformation.VirtualScreen.Height && 
 				    System.Windows.Forms.SystemInformation.VirtualScreen.Height > size.Height){
 				    newLoc.Y = System.Windows.Forms.SystemInformation.VirtualScreen.Height - size.Height;
-			    }else{
+			    }else if(newLoc.Y < System.Windows.Forms.SystemInformation.VirtualScreen.Top ||
+				    newLoc.Y >= System.Windows.Forms.SystemInformation.VirtualScreen.Bottom){
 				    newLoc.Y = 0;
                 }
 
