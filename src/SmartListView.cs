@@ -17,11 +17,12 @@ namespace VaultClientUILib
 		GlanceBar		_glanceBar;
 		int				_visibleRows;
 		int				_fetchChunkSize = 200;
+		int				_generation;	// counts the resets of the rows, so a fetch asked for before one is dropped
 
 		GlanceBarManagerItemsNeeded		_itemsNeededFunc;
 		GlanceBarManagerCreateListViewItems		_createListViewItemsFunc;
 
-		delegate void ReplaceItemsFunc(int startIndex, ListViewItem[] items);
+		delegate void ReplaceItemsFunc(GetItemsNeededData data, ListViewItem[] items);
 
 		/// <summary>
 		/// Sets up a GlanceBarManager to manage a listview. This will add several eventhandlers to the listview to monitor paining
@@ -88,9 +89,10 @@ namespace VaultClientUILib
 				return _listView.Items.Count;
 			}
 			// Every row is replaced by an empty item, so every row counts as unfetched.
-			// RefreshVisibleRows then queues the first fetch.
+			// RefreshVisibleRows then queues the first fetch, and fetches still pending are dropped.
 			set
 			{
+				_generation++;
 				// Initializing to a new (value) size
 				ListViewItem[] newItems = new ListViewItem[value];
 				for (int i = 0; i < value; i++)
@@ -150,10 +152,20 @@ namespace VaultClientUILib
 		}
 
 		/// <summary>
+		/// Replaces the fetched rows (on the GUI thread) unless the rows were reset since the fetch was asked for.
+		/// </summary>
+		void ReplaceFetchedItems(GetItemsNeededData data, ListViewItem[] items)
+		{
+			if (data.Generation == _generation)
+				ReplaceItems(data.StartIndex, items);
+		}
+
+		/// <summary>
 		/// Erase all the items in the ListView.
 		/// </summary>
 		public void ClearItems()
 		{
+			_generation++;
 			_listView.Items.Clear();
 			_glanceBar.Invalidate();
 		}
@@ -299,14 +311,14 @@ namespace VaultClientUILib
 				_listView.Items[focusedIndex].Focused = true;
 
 			// start up the retrieve thread
-			ThreadPool.QueueUserWorkItem(new WaitCallback(GetItemsNeeded_Worker), new GetItemsNeededData(startIndex, retrieveEnd));
+			ThreadPool.QueueUserWorkItem(new WaitCallback(GetItemsNeeded_Worker), new GetItemsNeededData(startIndex, retrieveEnd, _generation));
 		}
 
 		public void ForceFetchAll()
 		{
 			// Fetches every row in one request and sets no placeholders first. With zero items the
 			// range is 0..-1.
-			ThreadPool.QueueUserWorkItem(new WaitCallback(GetItemsNeeded_Worker), new GetItemsNeededData(0, _listView.Items.Count-1));
+			ThreadPool.QueueUserWorkItem(new WaitCallback(GetItemsNeeded_Worker), new GetItemsNeededData(0, _listView.Items.Count-1, _generation));
 		}
 
 		
@@ -335,7 +347,15 @@ namespace VaultClientUILib
 				// owner's delegate returns.
 				if (_listView.InvokeRequired)
 				{
-					listitems = (ListViewItem[])_listView.Invoke(_createListViewItemsFunc, new object[] {itemsnew});
+					try
+					{
+						listitems = (ListViewItem[])_listView.Invoke(_createListViewItemsFunc, new object[] {itemsnew});
+					}
+					catch (InvalidOperationException)
+					{
+						// The listview may already be gone if the main window closed while fetching.
+						return;
+					}
 				}
 				else
 				{
@@ -346,9 +366,9 @@ namespace VaultClientUILib
 				if (listitems != null)
 					try 
 					{
-						// BeginInvoke queues ReplaceItems without waiting. If the control handle
+						// BeginInvoke queues ReplaceFetchedItems without waiting. If the control handle
 						// is gone, it throws, and the throw is swallowed below.
-						_listView.BeginInvoke(new ReplaceItemsFunc(ReplaceItems), new object[] {data.StartIndex, listitems});
+						_listView.BeginInvoke(new ReplaceItemsFunc(ReplaceFetchedItems), new object[] {data, listitems});
 					}
 					catch
 					{

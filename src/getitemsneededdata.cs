@@ -11,11 +11,16 @@ namespace VaultClientUILib
         /// </summary>
         public int StartIndex;
         public int EndIndex;
+        /// <summary>
+        /// The manager's count of row resets when the range was asked for.
+        /// </summary>
+        public int Generation;
 
-        public GetItemsNeededData(int startIndex, int endIndex)
+        public GetItemsNeededData(int startIndex, int endIndex, int generation)
         {
             this.StartIndex = startIndex;
             this.EndIndex = endIndex;
+            this.Generation = generation;
         }
     }
 }

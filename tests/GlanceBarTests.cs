@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -96,6 +97,66 @@ namespace VaultClientUILib.Tests
 				manager.ClearItems();
 				Assert.Empty(list.Items);
 			}
+		}
+
+		[Fact]
+		public void AFetchStillPendingWhenTheRowsAreResetOrTheWindowClosesIsDropped()
+		{
+			SmartListView list = new SmartListView();
+			list.Columns.Add("Row", 100, HorizontalAlignment.Left);
+			list.Size = new Size(200, 300);
+			GlanceBar bar = new GlanceBar();
+			Form form = Ui.Show(list, bar);
+			// Each fetch waits for its own gate; only the first one is shut at the start.
+			ManualResetEvent[] gates = {null, new ManualResetEvent(false), new ManualResetEvent(true), new ManualResetEvent(true)};
+			ManualResetEvent started = new ManualResetEvent(false);
+			int calls = 0;
+			string made = "";
+			GlanceBarManager manager = new GlanceBarManager(list, bar,
+				delegate(int start, int end)
+				{
+					int call = Interlocked.Increment(ref calls);
+					started.Set();
+					gates[call].WaitOne();
+					return Enumerable.Range(start, end - start + 1).Select(row => (object)(call + ":" + row)).ToArray();
+				},
+				delegate(object[] rows)
+				{
+					made += rows[0] + " ";
+					return rows.Select(row => new ListViewItem((string)row)).ToArray();
+				});
+			manager.FetchChunkSize = 50;
+
+			manager.ItemCount = 1000;
+			Assert.True(started.WaitOne(10000));
+			manager.ItemCount = 1000;
+			Assert.True(Ui.PumpUntil(() => list.Items[0].Text == "2:0"));
+			gates[1].Set();
+			Assert.True(Ui.PumpUntil(() => made.Contains("1:0")));
+			Thread.Sleep(200);
+			Ui.Pump();
+			Assert.Equal("2:0", list.Items[0].Text);
+
+			// A fetch whose rows come back once the window has closed, run on a thread of the test's own
+			// to see what the pool thread would meet.
+			form.Dispose();
+			MethodInfo worker = typeof(GlanceBarManager).GetMethod("GetItemsNeeded_Worker", BindingFlags.Instance | BindingFlags.NonPublic);
+			object request = Activator.CreateInstance(typeof(GlanceBarManager).Assembly.GetType("VaultClientUILib.GetItemsNeededData"), 0, 49, 0);
+			Exception thrown = null;
+			Thread thread = new Thread(delegate()
+			{
+				try
+				{
+					worker.Invoke(manager, new object[] {request});
+				}
+				catch (TargetInvocationException e)
+				{
+					thrown = e.InnerException;
+				}
+			});
+			thread.Start();
+			thread.Join();
+			Assert.Null(thrown);
 		}
 	}
 }
