@@ -854,11 +854,13 @@ namespace VaultClientUILib
 			InitializeComponent();
 
 			// Images 0 and 1 become up and down HBITMAPs for the header. These GDI handles are
-			// released in Dispose with DeleteObject.
+			// released in Dispose with DeleteObject; the bitmaps they are made from are not needed after.
 			Bitmap bmp = new Bitmap(imageList.Images[0]);
 			_sortUpHbitmap = bmp.GetHbitmap();
+			bmp.Dispose();
 			bmp = new Bitmap(imageList.Images[1]);
 			_sortDownHbitmap = bmp.GetHbitmap();
+			bmp.Dispose();
 
 			_comparer = new SortedListViewComparer();
 			// The comparer is installed before Sorting is set, so the ascending sort that Sorting
