@@ -48,14 +48,14 @@ namespace VaultClientUILib
 				}
 
 				// Columns with no registered sort type fall back to case-insensitive text.
-				SortedListView.SortType order = SortedListView.SortType.Text;
+				SortedListView.SortType sortType = SortedListView.SortType.Text;
 				if (_sortTypes.Contains(_sortColumn))
 				{
-					order = (SortedListView.SortType) _sortTypes[_sortColumn];
+					sortType = (SortedListView.SortType) _sortTypes[_sortColumn];
 				}
 
 				int diff = 0;
-				switch (order) 
+				switch (sortType) 
 				{
 					case SortedListView.SortType.Text:
 						diff = _caseInsensitiveComparer.Compare(X,Y);
