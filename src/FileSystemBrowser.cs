@@ -239,17 +239,17 @@ namespace VaultClientUILib {
 		public void FindFolder(string path)
 		{
 			//get the path components
-			string[] _pathParts = path.Split('\\');
+			string[] pathParts = path.Split('\\');
 			TreeNodeCollection nodes = treeViewFolders.Nodes;
-			bool _found = false;
-			TreeNode _treeNode = null;
+			bool found = false;
+			TreeNode treeNode = null;
 			//start looping thought the path
-			foreach(string pathPart in _pathParts)
+			foreach(string pathPart in pathParts)
 			{
 				// Empty parts from a leading, trailing or doubled backslash are skipped.
 				if(pathPart.Length > 0)
 				{
-					_found = false;
+					found = false;
 
 					//look though the node tree for correct directory
 					foreach(DirectoryNode node in nodes)
@@ -257,7 +257,7 @@ namespace VaultClientUILib {
 						// Case-insensitive. The second test lets "C:" match the drive node "C:\".
 						if(node.Text.ToLower() == pathPart.ToLower() || node.Text.ToLower() == pathPart.ToLower() + "\\")
 						{
-							_found = true;
+							found = true;
 							//if this node has not had its child nodes added then expand them
 							if(!node.SubDirectoriesAdded)
 							{
@@ -266,12 +266,12 @@ namespace VaultClientUILib {
 								AddSubDirectories(node);
 							}
 							nodes = node.Nodes;
-							_treeNode = node;
+							treeNode = node;
 							break;
 						}
 					}
 					//we couldn't find the node in our path
-					if(!_found)
+					if(!found)
 					{
 						// Stops at the first part with no matching node. The deepest match so far
 						// is still selected.
@@ -281,14 +281,14 @@ namespace VaultClientUILib {
 			}
 		
 			//once found select it and expand it
-			if(_treeNode != null)
+			if(treeNode != null)
 			{
-				_treeNode.Expand();
+				treeNode.Expand();
 				// Selecting raises BeforeSelect and AfterSelect, which refill the file list for
 				// that folder.
-				treeViewFolders.SelectedNode = _treeNode;
-				treeViewFolders.SelectedNode = _treeNode;
-				_treeNode.EnsureVisible();
+				treeViewFolders.SelectedNode = treeNode;
+				treeViewFolders.SelectedNode = treeNode;
+				treeNode.EnsureVisible();
 			}
 		}
 		
