@@ -816,13 +816,13 @@ namespace VaultClientUILib {
 				// A word of two characters or fewer is at most "()" and carries no pair.
 				if (line.Length > 2)
 				{
-					string x = line.Substring(1, line.Length - 2);					
+					string pair = line.Substring(1, line.Length - 2);					
 					// Splits at the first comma only, so a value may hold commas but a key must
 					// not. "B.y,(p,q)" gives key "B.y" and value "(p,q)". A later duplicate key
 					// overwrites the earlier one.
-					string[] xx = x.Split(new char[] {','}, 2);
-					if (xx.Length == 2)
-						this._hash[xx[0]] = xx[1];
+					string[] keyAndValue = pair.Split(new char[] {','}, 2);
+					if (keyAndValue.Length == 2)
+						this._hash[keyAndValue[0]] = keyAndValue[1];
 				}
 			}
 		} // SettingTable()
