@@ -146,9 +146,9 @@ namespace VaultClientUILib {
 
 					// With count 200, height 100 and a run from 10 to 29, j is 30, so p = 5 and h
 					// = 10. Runs under one pixel still get 1 so they stay visible.
-					f = (float)((double)i/(double)count*height);
+					f = (float)((double)i/count*height);
 					p = (int)f;
-					f = (float)((double)j/(double)count*height - p);
+					f = (float)((double)j/count*height - p);
 					h = (int)f;
 					if (h < 1) {
 						h = 1;
@@ -163,10 +163,10 @@ namespace VaultClientUILib {
 
 			// draw the current selection in the foreground
 			//
-			int selTop = (int)Math.Round((double)_topItem/(double)count*height);
+			int selTop = (int)Math.Round((double)_topItem/count*height);
 			// With top 50, bottom 100, count 200 and height 100, the outline spans rows 25 to 49.
 			// A minimum of 2 keeps it visible.
-			int selHeight = (int)Math.Round((double)_bottomItem/(double)count*height - selTop);
+			int selHeight = (int)Math.Round((double)_bottomItem/count*height - selTop);
 			if (selHeight < 2) {
 				selHeight = 2;
 			}

@@ -197,10 +197,10 @@ namespace VaultClientUILib
 			// and the visible portion is centered in it.  Basically, always GET AHEAD!  Seems most logical.
 			// That said, it may not always be that obvious to the user looking at what's visible.
 
-			int minStart = currentIndex - (int)Math.Round((double)chunksize*.25);
+			int minStart = currentIndex - (int)Math.Round(chunksize*.25);
 			// The fetch window runs from a quarter chunk above the top row to three quarters below
 			// it. With a chunk of 200 and a top row of 1000, it spans 950 to 1150.
-			int maxStart = currentIndex + (int)Math.Round((double)chunksize*.75);
+			int maxStart = currentIndex + (int)Math.Round(chunksize*.75);
 			int retrieveEnd=-1;
 
 			// Set any limits.
@@ -721,7 +721,7 @@ namespace VaultClientUILib
 					}
 					finally				// Make sure we dispose of graphics object.
 					{
-						if (g != null) ((IDisposable)g).Dispose(); 
+						if (g != null) g.Dispose(); 
 					}
 					return;
 				
@@ -755,11 +755,11 @@ namespace VaultClientUILib
 								break;
 							case SB_THUMBPOSITION:
 								se = System.Windows.Forms.ScrollEventType.ThumbPosition;
-								pos = (int)data;
+								pos = data;
 								break;
 							case SB_THUMBTRACK:
 								se = System.Windows.Forms.ScrollEventType.ThumbTrack;
-								pos = (int)data;
+								pos = data;
 								break;
 							case SB_TOP:
 								se = System.Windows.Forms.ScrollEventType.First;

@@ -52,7 +52,7 @@ namespace VaultClientUILib
         {
             foreach (ToolBarButton newButton in this._buttons)
             {
-                if (newButton.Tag == (object)originalButton)
+                if (newButton.Tag == originalButton)
                 {
                     newButton.Enabled = true;
                 }
@@ -63,7 +63,7 @@ namespace VaultClientUILib
         {
             foreach (ToolBarButton newButton in this._buttons)
             {
-                if (newButton.Tag == (object)originalButton)
+                if (newButton.Tag == originalButton)
                 {
                     newButton.Enabled = false;
                 }
