@@ -181,7 +181,6 @@ namespace VaultClientUILib {
 			{
 				if((string)item.Tag == path)
 				{
-					index = -1;
 					index = listViewFiles.Items.IndexOf(item);
 					// A negative index means the item is already out of the list.
 					if(index < 0) break;
@@ -286,7 +285,6 @@ namespace VaultClientUILib {
 				treeNode.Expand();
 				// Selecting raises BeforeSelect and AfterSelect, which refill the file list for
 				// that folder.
-				treeViewFolders.SelectedNode = treeNode;
 				treeViewFolders.SelectedNode = treeNode;
 				treeNode.EnsureVisible();
 			}

@@ -333,10 +333,9 @@ namespace VaultClientUILib
 			if (_itemsNeededFunc != null && _createListViewItemsFunc != null)
 			{
 				// get the raw data (using the handler) from the owner
-				Object[] itemsnew=null;
 				// This handler runs on the pool thread, not the GUI thread. It receives an
 				// inclusive index range.
-				itemsnew = _itemsNeededFunc(data.StartIndex, data.EndIndex);
+				Object[] itemsnew = _itemsNeededFunc(data.StartIndex, data.EndIndex);
 
 				// convert the returned items into the correct ListViewItem array
 				// The GlanceBarManager has very little understanding about the actual data being returned
