@@ -6,8 +6,7 @@ namespace VaultClientUILib
     class GetItemsNeededData
     {
         /// <summary>
-        /// Start and end of a requested row range; the code does not say whether the end is
-        /// inclusive.
+        /// Start and end of a requested row range, both inclusive.
         /// </summary>
         public int StartIndex;
         public int EndIndex;
